@@ -72,7 +72,7 @@ namespace SerialTerminal
 			{
 				analyzer.TransmitData(sendBox.Text + analyzer.lineTerminator);
 			}
-			catch (ArgumentException ex)
+			catch (Exception ex) when (ex is ArgumentException || ex is OverflowException)
 			{
 				PrintError(ex.Message);
 			}

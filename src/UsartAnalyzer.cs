@@ -59,12 +59,12 @@ namespace SerialTerminal
 			if (dataByteCount > 0) 
 			{
 				// Retrieve_Data writes into this fixed 256-byte array, so a larger pending count
-				// is reported and left unread instead of overflowing it.
+				// is reported and read 256 bytes at a time, the rest on the next polls.
 				if (dataByteCount > data.Length) //not enough room in data buffer
 				{
 					form.PrintError("Too many data to receive.");
+					dataByteCount = (uint)data.Length;
 				}
-				else 
 				{
 
 					StringBuilder strb = new StringBuilder((int)dataByteCount);
@@ -112,6 +112,7 @@ namespace SerialTerminal
 				// Echo is stripped only when the buffer starts with the last sent text; partial
 				// echo split across reads is left in place.
 				receiveText = receiveText.Substring(lastTxString.Length);
+				lastTxString = null;
 			}
 
 			//check if we have a complete line
@@ -186,8 +187,8 @@ namespace SerialTerminal
 
 		public bool SetBaud(int baud) 
 		{
-			// The cast keeps only the low 16 bits, so rates above 65535 wrap to a different value.
-			return PICkitS.USART.Set_Baud_Rate((ushort)baud);
+			// Set_Baud_Rate takes 16 bits, so rates outside 0-65535 are refused instead of wrapped.
+			return baud >= 0 && baud <= ushort.MaxValue && PICkitS.USART.Set_Baud_Rate((ushort)baud);
 		}
 		
 

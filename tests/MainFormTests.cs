@@ -69,7 +69,10 @@ namespace SerialTerminal
 		public void ReportsTooMuchData()
 		{
 			Assert.Contains("Too many data", Run(f => Send(f, new string('x', 256))));
-			Assert.Contains("Too many data to receive.", Run(f => { Send(f, new string('x', 200)); Send(f, new string('y', 200)); }));
+			string log = Run(f => { Send(f, new string('x', 200)); Send(f, new string('y', 200)); });
+			Assert.Contains("Too many data to receive.", log);
+			Assert.Contains(new string('y', 200) + "<CR><LF>", log);
+			Assert.DoesNotContain("<CR><LF>", Run(f => Send(f, "5 \u20ac")));
 		}
 	}
 }
