@@ -136,7 +136,6 @@ namespace SerialTerminal
             if (length > 255)
 				throw new ArgumentException("Too many data");
 			byte[] dataBuffer = new byte[length];
-			bool success = false;
 
 			// The byte counter is safe only because length was capped at 255 above.
 			for (byte i = 0; i < data.Length; i++) 
@@ -146,9 +145,7 @@ namespace SerialTerminal
                 dataBuffer[i] = Convert.ToByte(data[i]); 
 			}
 
-			success = TransmitData(dataBuffer);
-
-			return success;
+			return TransmitData(dataBuffer);
 		}
 
 		public bool TransmitData(byte[] data) 
